@@ -333,7 +333,7 @@ namespace TelneRel.se
 
 			string formD = text.Normalize(NormalizationForm.FormD);
 			return nonSpacingMarkRegex.Replace(formD, String.Empty)
-				.Replace('ł', 'l').Replace('Ł', 'L').Replace('Ø', 'O').Replace('ø', 'O');
+				.Replace('ł', 'l').Replace('Ł', 'L').Replace('Ø', 'O').Replace('ø', 'o');
 		}
 
 		public static string diak2lat_hyp(string text)		// utf-8: diacritics (ékezet) to latin
@@ -343,7 +343,7 @@ namespace TelneRel.se
 
 			string formD = text.Normalize(NormalizationForm.FormD);
 			return nonSpacingMarkRegex.Replace(formD, String.Empty)
-				.Replace('ł', 'l').Replace('Ł', 'L').Replace('Ø', 'O').Replace('ø', 'O')
+				.Replace('ł', 'l').Replace('Ł', 'L').Replace('Ø', 'O').Replace('ø', 'o')
 				.Replace("\u00AD", string.Empty);
 		}
 
@@ -432,7 +432,7 @@ namespace TelneRel.se
 				}
 				catch (Exception e)
 				{
-					throw new Exception("OneOne.GetK: " + e.Message);
+					throw new Exception("OneOne.GetV: " + e.Message);
 				}
 			}
 

@@ -74,7 +74,8 @@ namespace TelneRel.Tests
 			Assert.Equal("arviztuko lodz", JxB.normName("Árvíz\u00ADtűkö Łódź"));
 			Assert.Equal("Árviz", JxB.remSofthyphen("Ár\u00ADviz"));
 			Assert.Equal("Arvi\u00ADz Lodz", JxB.diak2latin("Árví\u00ADz Łódź"));
-			Assert.Equal("Arviz Lodz", JxB.diak2lat_hyp("Árví\u00ADz Łódź"));
+			Assert.Equal("Arviz Lodz Soren", JxB.diak2lat_hyp("Árví\u00ADz Łódź Søren"));
+			Assert.Equal("Soren SOREN", JxB.diak2latin("Søren SØREN"));
 			Assert.Equal(string.Empty, JxB.diak2latin(null));
 		}
 
@@ -153,6 +154,7 @@ namespace TelneRel.Tests
 			Assert.Equal("a", oo.GetK(1));
 			Assert.True(oo.ContK("a") && oo.ContV(2) && !oo.ContV(3));
 			Assert.Equal(2, oo.Count);
+			Assert.StartsWith("OneOne.GetV:", Assert.Throws<Exception>(() => oo.GetV("c")).Message);
 			Assert.StartsWith("OneOne.Add:", Assert.Throws<Exception>(() => oo.Add("a", 3)).Message);
 		}
 
