@@ -84,7 +84,7 @@ namespace TelneRel.Stubs
 						else if (type == 0x10)		// LOGIN7
 							loggedIn = login(msg, w);
 						else if (type == 0x01 && loggedIn)
-							batch(msg, o, w);
+							batch(msg, w);
 						else
 							error(w, 50000, 16, "Not supported by the SQL Server stand-in: packet type " + type);
 						writeMessage(s, o.ToArray());
@@ -161,7 +161,7 @@ namespace TelneRel.Stubs
 			return true;
 		}
 
-		static void batch(byte[] m, MemoryStream o, BinaryWriter w)
+		static void batch(byte[] m, BinaryWriter w)
 		{
 			int skip = BitConverter.ToInt32(m, 0);		// ALL_HEADERS
 			try
@@ -180,7 +180,7 @@ namespace TelneRel.Stubs
 			}
 			catch (Exception e)
 			{
-				o.SetLength(0);
+				w.BaseStream.SetLength(0);		// no partial results before the error
 				error(w, 50000, 16, e.Message);
 			}
 		}
