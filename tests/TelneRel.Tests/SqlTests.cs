@@ -9,7 +9,7 @@ using Xunit;
 namespace TelneRel.Tests
 {
 	/// <summary>
-	/// Job 12 against the SQL Server stand-in of stubs/SqlServer, started as the README starts it
+	/// getConntoMaster and doSqlCmd against the SQL Server stand-in of stubs/SqlServer, started as the README starts it
 	/// </summary>
 	public class SqlTests : IDisposable
 	{

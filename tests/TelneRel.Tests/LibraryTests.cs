@@ -10,9 +10,9 @@ using Xunit;
 namespace TelneRel.Tests
 {
 	/// <summary>
-	/// One test a job of the library, with the error paths that the code checks
+	/// Tests of the library's helpers, with the error paths that the code checks
 	/// </summary>
-	public class JobTests
+	public class LibraryTests
 	{
 		[Fact]
 		public void flagsInBitPattern()
