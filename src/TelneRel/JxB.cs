@@ -85,8 +85,7 @@ namespace TelneRel.se
         {
             try
             {
-                Type t = typeof(SystemInformation);
-                PropertyInfo[] pis = t.GetProperties();
+                PropertyInfo[] pis = typeof(SystemInformation).GetProperties();
                 PropertyInfo pi = null;
                 for (int ix = 0; ix < pis.Length; ix++)
                 {
@@ -96,8 +95,7 @@ namespace TelneRel.se
                         break;
                     }
                 }
-                Object valObj = pi.GetValue(null, null);
-                return valObj.ToString();
+                return pi.GetValue(null, null).ToString();
             }
             catch
             {
@@ -122,7 +120,7 @@ namespace TelneRel.se
 			Rectangle r = Screen.PrimaryScreen.WorkingArea;
 			return new Point(
 				(r.Width - sz.Width) / 2,
-				(Screen.PrimaryScreen.WorkingArea.Height - sz.Height) / 2);
+				(r.Height - sz.Height) / 2);
 		}
 
 		#endregion
@@ -209,9 +207,9 @@ namespace TelneRel.se
 			try
 			{
 				SqlDataAdapter da = new SqlDataAdapter(cmd, con);
-				DataTable ds = new DataTable();
-				da.Fill(ds);
-				return ds;
+				DataTable dt = new DataTable();
+				da.Fill(dt);
+				return dt;
 			}
 			catch (Exception e)
 			{
@@ -233,8 +231,8 @@ namespace TelneRel.se
 			}
 		}
 
-		static public string bItm(bool b) { return (!b) ? "0" : "1"; }
-		static public int btoi(bool b) { return (!b) ? 0 : 1; }
+		static public string bItm(bool b) { return b ? "1" : "0"; }
+		static public int btoi(bool b) { return b ? 1 : 0; }
 		static public string itoa(int i) { return string.Format("{0}" , i); }
 		static public string itoa(uint i) { return string.Format("{0}", i); }
 		static public string itoa(long i) { return string.Format("{0}", i); }
@@ -447,7 +445,7 @@ namespace TelneRel.se
 		public class MyQueue<T>
 		{
 			private LinkedList<T> list = new LinkedList<T>();
-			System.Collections.Generic.IEnumerator<T> e;
+			IEnumerator<T> e;
 
 			public void Clear()
 			{
