@@ -23,20 +23,14 @@ namespace TelneRel.se
 			int a = 0;
 			string s = sb.ToString();
 			string br = "<br />";
-			while (true)
+			while (s.EndsWith(br))
 			{
-				if (s.EndsWith(br))
-				{
-					a++;
-					br += "<br />";
-				}
-				else
-					break;
+				a++;
+				br += "<br />";
 			}
 
-			int ix = emp - a;
 			string r = string.Empty;
-			for(int n = 0; n < ix; n++)
+			for(int n = 0; n < emp - a; n++)
 				r += "<br />";
 
 			return r;
